@@ -37,6 +37,7 @@ namespace Kingdee.BOS.ExcelPrint.Actions
                 {
                     // Setting the context also sets the client type that Tools uses.
                     Tools.CurrentClientType = this._ctx.ClientType;
+                    Service.DataService.CurrentContext = this._ctx;
                 }
             }
         }

@@ -1,4 +1,3 @@
-using Kingdee.BOS.ExcelPrint.Actions.Common;
 using Kingdee.BOS.ExcelPrint.Actions.Helper;
 using Kingdee.BOS.ExcelPrint.Actions.Service;
 using Kingdee.BOS.ExcelPrint.Core;

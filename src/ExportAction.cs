@@ -1,4 +1,3 @@
-using Kingdee.BOS.Core.Bill;
 using Kingdee.BOS.Core.DynamicForm.PlugIn.Args;
 using Kingdee.BOS.Core.NotePrint;
 using Kingdee.BOS.ExcelPrint.Actions.Helper;

@@ -40,7 +40,7 @@ namespace Kingdee.BOS.ExcelPrint.Actions
             // The picture is centred using the 64x64 size set above: (75 - 64) / 2 = 5 on each
             // axis.
             picLoading.Location = new Point((this.Width - picLoading.Width) / 2, (this.Height - picLoading.Height) / 2);
-            picLoading.Image = Resource.Waiting;
+            picLoading.Image = Core.Resource.Waiting;
             picLoading.BackColor = Color.Transparent;
             this.FormBorderStyle = FormBorderStyle.None;
             this.BackColor = ColorTranslator.FromHtml("#666666");  //置背景色

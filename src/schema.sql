@@ -1,0 +1,33 @@
+-- Tables of the Excel print component (PostgreSQL).
+CREATE TABLE IF NOT EXISTS T_BOS_EXCELTEMPLATE (
+    FID varchar(36) PRIMARY KEY,
+    FFORMID varchar(100) NOT NULL,
+    FNAME varchar(255) NOT NULL,
+    FDATA bytea
+);
+
+CREATE TABLE IF NOT EXISTS T_BOS_EXCELPRINTSETTING (
+    FFORMID varchar(100) NOT NULL,
+    FUSERID bigint NOT NULL,
+    FKEY varchar(100) NOT NULL,
+    FVALUE varchar(2000),
+    PRIMARY KEY (FFORMID, FUSERID, FKEY)
+);
+
+CREATE TABLE IF NOT EXISTS T_BOS_NETCTRL (
+    FID varchar(36) PRIMARY KEY,
+    FFORMID varchar(100) NOT NULL,
+    FOBJECTID varchar(100) NOT NULL,
+    FOPERATION varchar(100),
+    FUSERID bigint,
+    FUSERNAME varchar(255),
+    FSTARTTIME timestamp NOT NULL
+);
+
+CREATE TABLE IF NOT EXISTS T_BOS_EXCELPRINTLOG (
+    FFORMID varchar(100),
+    FUSERID bigint,
+    FOPERATION varchar(100),
+    FLOG varchar(2000),
+    FDATETIME timestamp NOT NULL
+);
