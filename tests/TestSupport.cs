@@ -1,5 +1,4 @@
 using ClosedXML.Excel;
-using Kingdee.BOS;
 using Kingdee.BOS.Core.DynamicForm.PlugIn.Args;
 using Kingdee.BOS.Core.NotePrint;
 using Kingdee.BOS.ExcelPrint.Actions;

@@ -4,7 +4,6 @@ using Kingdee.BOS.ServiceHelper;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Text.RegularExpressions;
 
 namespace Kingdee.BOS.ExcelPrint.Core
