@@ -35,11 +35,7 @@ namespace Kingdee.BOS.ExcelPrint.Core
                     using (var source = new XLWorkbook(new MemoryStream((byte[])template["FDATA"])))
                     {
                         var sheet = source.Worksheet("Template");
-                        if (bills.Count == 0)
-                        {
-                            sheet.CopyTo(result, UniqueSheetName(result, name));
-                        }
-                        else if (isMerge)
+                        if (isMerge || bills.Count == 0)
                         {
                             FillMerged(sheet.CopyTo(result, UniqueSheetName(result, name)), bills);
                         }
@@ -62,7 +58,8 @@ namespace Kingdee.BOS.ExcelPrint.Core
         }
 
         /// <summary>
-        /// Copies the template block under itself once a bill after the first, then fills each.
+        /// Copies the template block under itself once a bill after the first, then fills each;
+        /// with no bills the sheet stays as it is.
         /// </summary>
         private static void FillMerged(IXLWorksheet sheet, DynamicObjectCollection bills)
         {
