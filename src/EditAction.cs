@@ -63,10 +63,10 @@ namespace Kingdee.BOS.ExcelPrint.Actions
         {
             _excelApp.WorkbookAfterSave += new Action<Workbook, bool>((wb, success) =>
             {
+                // Blocks re-entry: ToBuffer may call wb.Save, which raises this event again.
+                if (_saving) return;
                 try
                 {
-                    // Blocks re-entry: ToBuffer may call wb.Save, which raises this event again.
-                    if (_saving) return;
                     _saving = true;
                     if (success && Tools.IsExcelPrintFile(wb.Name))
                     {

@@ -178,6 +178,13 @@ namespace Kingdee.BOS.ExcelPrint.Actions.Helper
                 }
                 catch (Exception)
                 {
+                    // An application that was quit or has exited no longer answers; closed is
+                    // flagged by then, so polling stops.
+                    if (_hasClosed && _closedTimer != null)
+                    {
+                        _closedTimer.Dispose();
+                        _closedTimer = null;
+                    }
                 }
             };
 
@@ -262,6 +269,7 @@ namespace Kingdee.BOS.ExcelPrint.Actions.Helper
         {
             UnRegistAppEvent();
             Application newApp = (Application)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("00024500-0000-0000-C000-000000000046")));
+            newApp.DisplayAlerts = false;
             _appHangUp = _app;
             _app = newApp;
 

@@ -137,8 +137,12 @@ namespace Kingdee.BOS.ExcelPrint
 
         public static void PostThreadMessage(int threadId, uint msg, string data)
         {
-            // 用带字符串的版本，减少封送过程
-            PostThreadMessage(threadId, msg, 0, data);
+            // 消息是异步处理的，字符串复制到非托管内存，由接收方处理后用 Marshal.FreeHGlobal 释放
+            IntPtr buffer = Marshal.StringToHGlobalAuto(data);
+            if (!PostThreadMessage(threadId, msg, IntPtr.Zero, buffer))
+            {
+                Marshal.FreeHGlobal(buffer);
+            }
         }
 
         /// <summary>
