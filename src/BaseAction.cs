@@ -9,7 +9,6 @@ using Kingdee.BOS.Log;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Resource;
 using Kingdee.BOS.Util;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
@@ -201,10 +200,9 @@ namespace Kingdee.BOS.ExcelPrint.Actions
             if (args.Get("Data") != null)
             {
                 IDictionary<string, JToken> data = (JObject)args["Data"];
-                var dictData = data.ToDictionary(pair => pair.Key, pair => (object)pair.Value);
+                var dictData = data.ToDictionary(pair => pair.Key, pair => pair.Value);
                 if (dictData != null)
                 {
-                    JsonSerializer serializer = new JsonSerializer();
                     Dictionary<string, List<string>> dictResult = new Dictionary<string, List<string>>();
                     foreach (var kv in dictData)
                     {
@@ -221,9 +219,7 @@ namespace Kingdee.BOS.ExcelPrint.Actions
                                 // Every element is cast to JValue, so a nested array or object
                                 // inside the array throws here. DoAction then catches it and
                                 // reports it.
-                                var strValue = (JValue)tmp;
-                                var str = strValue.ToString();
-                                value.Add(str);
+                                value.Add(((JValue)tmp).ToString());
                             }
                             dictResult[kv.Key] = value;
                         }
