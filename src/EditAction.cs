@@ -144,8 +144,8 @@ namespace Kingdee.BOS.ExcelPrint.Actions
         {
             if (_excelApp != null)
             {
-                // A key-down of virtual key 27 (Escape) is posted to the window before quitting.
-                ImportFromDLL.PostMessage(_excelApp.Handle, WM_KEYDOWN, 27, 0x10001);
+                // A key-down of Escape is posted to the window before quitting.
+                ImportFromDLL.PostMessage(_excelApp.Handle, WM_KEYDOWN, (int)Keys.Escape, 0x10001);
                 _excelApp.Quit();
                 _excelApp = null;
             }
