@@ -153,12 +153,12 @@ namespace Kingdee.BOS.ExcelPrint.Actions.Helper
                         // A workbook whose FullName cannot be read counts as not being the working
                         // file.
                         string name = null;
-                        var osFile = wbs[i];
+                        var workbook = wbs[i];
                         try
                         {
-                            if (osFile != null)
+                            if (workbook != null)
                             {
-                                name = osFile.FullName;
+                                name = workbook.FullName;
                             }
                         }
                         catch (Exception)
@@ -245,7 +245,7 @@ namespace Kingdee.BOS.ExcelPrint.Actions.Helper
                 {
                     Tools.CloseWatingForm();
                     // Prints all worksheets of the first open workbook to the named printer.
-                    _app.Workbooks[1].Worksheets.PrintOutEx(System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value, printer, System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value);
+                    _app.Workbooks[1].Worksheets.PrintOutEx(Missing.Value, Missing.Value, Missing.Value, Missing.Value, printer, Missing.Value, Missing.Value, Missing.Value, Missing.Value);
                     if (this.WorkbookAfterPrint != null)
                     {
                         this.WorkbookAfterPrint(printer);
@@ -286,7 +286,7 @@ namespace Kingdee.BOS.ExcelPrint.Actions.Helper
             try
             {
                 _hasClosed = true;
-                if (!_isWps)  // 求于稳定，过于关闭wps了，隔离大陆下次打开wps会出问题，也有可能只是我电脑的原因            
+                if (!_isWps)  // 出于稳定，不关闭wps，否则下次打开wps会出问题，也有可能只是我电脑的原因
                 {
                     _app.Workbooks.Close();
                     _app.Quit();
